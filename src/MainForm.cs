@@ -12,9 +12,13 @@ namespace LWDS {
 
         public MainForm() {
             Text = "LWDS";
+            var menu = new MenuStrip();
+            menu.Items.Add("Ustawienia", null, (s, e) => EditSettings());
+            menu.Items.Add("Przyciski", null, (s, e) => EditButtons());
             Controls.Add(buttonsPanel);
+            Controls.Add(menu);
             BuildButtons();
-            refreshTimer.Interval = AppConfiguration.GetInstance().AppConfig.RefreshInterval * 1000;
+            SetRefreshInterval();
             refreshTimer.Tick += (s, e) => RefreshRoutes();
             Shown += (s, e) => {
                 RefreshRoutes();
@@ -34,6 +38,22 @@ namespace LWDS {
                 toolTip.SetToolTip(button, config.Description);
                 button.Click += async (s, e) => await Switch.SendCommandAsync(config.InputNumber, config.StreamNumber);
                 buttonsPanel.Controls.Add(button);
+            }
+        }
+
+        private void SetRefreshInterval() {
+            refreshTimer.Interval = AppConfiguration.GetInstance().AppConfig.RefreshInterval * 1000;
+        }
+
+        private void EditSettings() {
+            using (var form = new SettingsForm()) {
+                if (form.ShowDialog(this) == DialogResult.OK) SetRefreshInterval();
+            }
+        }
+
+        private void EditButtons() {
+            using (var form = new ButtonsForm()) {
+                if (form.ShowDialog(this) == DialogResult.OK) BuildButtons();
             }
         }
 
