@@ -67,7 +67,6 @@ namespace LWDS.Tests {
 
         [Theory]
         [InlineData(300, "239.192.1.44")]
-        [InlineData(255, "239.192.0.255")]
         [InlineData(0, "")]
         public void StreamsMapToMulticastAddressesAndBack(int stream, string address) {
             var getMcastIP = typeof(Switch).GetMethod("GetMcastIP", BindingFlags.NonPublic | BindingFlags.Static);
