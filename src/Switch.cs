@@ -23,13 +23,14 @@ namespace LWDS {
             string setStreamCommand = $"DST {input} ADDR:\"{mcastIP}\"\n\r";
             byte[] setStreamData = Encoding.ASCII.GetBytes(setStreamCommand);
             try {
-                var client = new TcpClient();
-                await client.ConnectAsync(config.DeviceAddress, config.DevicePort);               
+                using (var client = new TcpClient()) {
+                    await client.ConnectAsync(config.DeviceAddress, config.DevicePort);
                     // Login goes first on the same connection, and no reply is read before the
                     // route command.
                     await client.GetStream().WriteAsync(loginData, 0, loginData.Length);
                     await client.GetStream().WriteAsync(setStreamData, 0, setStreamData.Length);
-                client.Close();
+                    client.Close();
+                }
             }
             catch (Exception e) {
                 MessageBox.Show("Nie można wysłać komendy.\nWystąpił wyjątek:\n" + e.Message);
@@ -41,11 +42,15 @@ namespace LWDS {
         public static string GetConfigFromDriver() {
             var config = AppConfiguration.GetInstance().AppConfig;
             var client = new SimpleTCP.SimpleTcpClient().Connect(config.DeviceAddress, config.DevicePort);
-            client.WriteLineAndGetReply("", TimeSpan.FromMilliseconds(100)); // odczytaj zbedne znaki
-            var reply = client.WriteLineAndGetReply("DST\r\n", TimeSpan.FromMilliseconds(2000));
-            client.Disconnect();
-            client.Dispose();
-            return reply.MessageString;
+            try {
+                client.WriteLineAndGetReply("", TimeSpan.FromMilliseconds(100)); // odczytaj zbedne znaki
+                var reply = client.WriteLineAndGetReply("DST\r\n", TimeSpan.FromMilliseconds(2000));
+                return reply.MessageString;
+            }
+            finally {
+                client.Disconnect();
+                client.Dispose();
+            }
         }
 
         public static void GetConfig(MainForm form) {

@@ -65,6 +65,20 @@ namespace LWDS.Tests {
             listener.Stop();
         }
 
+        [Fact]
+        public void GetConfigFromDriver_ClosesTheConnectionWhenTheDeviceResetsIt() {
+            var listener = PointConfigAtListener();
+            var device = Task.Run(() => {
+                var client = listener.AcceptTcpClient();
+                client.LingerState = new LingerOption(true, 0);
+                client.Close();
+            });
+            int openFiles = Directory.GetFiles("/proc/self/fd").Length;
+            Assert.ThrowsAny<IOException>(() => Switch.GetConfigFromDriver());
+            Assert.Equal(openFiles, Directory.GetFiles("/proc/self/fd").Length);
+            listener.Stop();
+        }
+
         [Theory]
         [InlineData(300, "239.192.1.44")]
         [InlineData(0, "")]
