@@ -68,7 +68,7 @@ namespace LWDS.Tests {
         [Fact]
         public void GetConfigFromDriver_ClosesTheConnectionWhenTheDeviceResetsIt() {
             var listener = PointConfigAtListener();
-            var device = Task.Run(() => {
+            Task.Run(() => {
                 var client = listener.AcceptTcpClient();
                 client.LingerState = new LingerOption(true, 0);
                 client.Close();
