@@ -94,10 +94,9 @@ namespace LWDS {
         public static int GetStreamFromIP(string ip) {
             try {
                 if (string.IsNullOrWhiteSpace(ip) || ip.Equals("0.0.0.0")) return 0;
-                IPAddress address = IPAddress.Parse(ip);
                 var ipBytes = IPAddress.Parse(ip).GetAddressBytes();
                 if (ipBytes[0] == 239 && ipBytes[1] == 192) {
-                    return address.GetAddressBytes()[3] + address.GetAddressBytes()[2] * 256;
+                    return ipBytes[3] + ipBytes[2] * 256;
                 }
                 return 0;
             }
@@ -113,9 +112,9 @@ namespace LWDS {
 
         private static Route[] GetRoutesFromString(string lines) {
             List<Route> routes = new List<Route>();
-            var lineArr = new List<string>(lines.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+            var dstLines = lines.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
                 .Where(x => x.StartsWith("DST "));
-            foreach (var line in lineArr) {
+            foreach (var line in dstLines) {
                 routes.Add(ParseDstLine(line));
             }
             return routes.ToArray();
