@@ -49,7 +49,7 @@ namespace LWDS.Utils {
                                     // The stored layout, Base64-encoded, is a 32-byte salt, a
                                     // 32-byte IV, then the ciphertext. Decrypt slices by these
                                     // same offsets.
-                                    var cipherTextBytes = saltStringBytes.Concat(ivStringBytes).ToArray().Concat(memoryStream.ToArray()).ToArray();
+                                    var cipherTextBytes = saltStringBytes.Concat(ivStringBytes).Concat(memoryStream.ToArray()).ToArray();
                                     memoryStream.Close();
                                     cryptoStream.Close();
                                     return Convert.ToBase64String(cipherTextBytes);
